@@ -9,7 +9,7 @@ namespace AC_EventLog
     /// its six sources. Write failures are kept in ex and never thrown. Creating or deleting event
     /// sources needs administrative rights on Windows.
     /// </summary>
-    public class ManagedEventLog
+    public class ManagedEventLog : IManagedEventLog
     {
         //Static Var
         private const int m_iEventLogSize = 2048;

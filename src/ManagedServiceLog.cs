@@ -8,7 +8,7 @@ namespace AC_EventLog
     /// NewServiceLogEntryEvent after qualifying writes. First GetInstance wipes and re-creates the
     /// log; needs administrative rights.
     /// </summary>
-    public class ManagedServiceLog
+    public class ManagedServiceLog : IManagedServiceLog
     {
         //Static Var
         private const int m_iEventLogSize = 2048;

@@ -14,6 +14,8 @@ namespace AC_EventLog
         //Static Var
         private const int m_iEventLogSize = 2048;
         private static EventLog Log = null;
+        // Shared by every writer and CajaClearLog, so their calls are serialized.
+        private static readonly object objThreadLock = new object();
         /// <summary>
         /// DeleteLog, ManagedEventLogInit and CreateManagedEventLog all use this name, so renaming
         /// it moves every one of them to the new log.
@@ -188,6 +190,7 @@ namespace AC_EventLog
                             // reached.
                             Log.ModifyOverflowPolicy(OverflowAction.OverwriteAsNeeded, m_iEventLogSize);
                         }
+                        Log.Dispose();
                     }
                 }
             }
@@ -201,6 +204,7 @@ namespace AC_EventLog
                 EventLog Log = new EventLog(strLogName, MachineName, strValue);
                 Log.MaximumKilobytes = m_iEventLogSize;
                 Log.ModifyOverflowPolicy(OverflowAction.OverwriteAsNeeded, m_iEventLogSize);
+                Log.Dispose();
             }
             #endregion
         }
@@ -268,7 +272,6 @@ namespace AC_EventLog
         {
             if (!cnblockflag)
             {
-                object objThreadLock = new object();
                 lock (objThreadLock)  // Bloqueamos el thread para un mismo acceso no serializado
                 {
                     try
@@ -297,7 +300,6 @@ namespace AC_EventLog
         {
             if (!cnblockflag)
             {
-                object objThreadLock = new object();
                 lock (objThreadLock)  // Bloqueamos el thread para un mismo acceso no serializado
                 {
                     try
@@ -315,7 +317,6 @@ namespace AC_EventLog
         {
             if (!cnblockflag)
             {
-                object objThreadLock = new object();
                 lock (objThreadLock)  // Bloqueamos el thread para un mismo acceso no serializado
                 {
                     try
@@ -338,7 +339,6 @@ namespace AC_EventLog
         {
             if (!cnblockflag)
             {
-                object objThreadLock = new object();
                 lock (objThreadLock)  // Bloqueamos el thread para un mismo acceso no serializado
                 {
                     try
@@ -363,7 +363,6 @@ namespace AC_EventLog
         {
             if (!cnblockflag)
             {
-                object objThreadLock = new object();
                 lock (objThreadLock)  // Bloqueamos el thread para un mismo acceso no serializado
                 {
                     try
@@ -381,7 +380,6 @@ namespace AC_EventLog
         {
             if (!cnblockflag)
             {
-                object objThreadLock = new object();
                 lock (objThreadLock)  // Bloqueamos el thread para un mismo acceso no serializado
                 {
                     try
@@ -404,7 +402,6 @@ namespace AC_EventLog
         {
             if (!cnblockflag)
             {
-                object objThreadLock = new object();
                 lock (objThreadLock)  // Bloqueamos el thread para un mismo acceso no serializado
                 {
                     try
@@ -429,7 +426,6 @@ namespace AC_EventLog
         {
             if (!cnblockflag)
             {
-                object objThreadLock = new object();
                 lock (objThreadLock)  // Bloqueamos el thread para un mismo acceso no serializado
                 {
                     try
@@ -447,7 +443,6 @@ namespace AC_EventLog
         {
             if (!cnblockflag)
             {
-                object objThreadLock = new object();
                 lock (objThreadLock)  // Bloqueamos el thread para un mismo acceso no serializado
                 {
                     try
@@ -470,7 +465,6 @@ namespace AC_EventLog
         {
             if (!cnblockflag)
             {
-                object objThreadLock = new object();
                 lock (objThreadLock)  // Bloqueamos el thread para un mismo acceso no serializado
                 {
                     try
@@ -510,7 +504,6 @@ namespace AC_EventLog
         {
             if (!cnblockflag)
             {
-                object objThreadLock = new object();
                 lock (objThreadLock)  // Bloqueamos el thread para un mismo acceso no serializado
                 {
                     try

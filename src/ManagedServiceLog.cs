@@ -13,6 +13,8 @@ namespace AC_EventLog
         //Static Var
         private const int m_iEventLogSize = 2048;
         private static EventLog Log = null;
+        // Shared by every writer and CajaClearLog, so their calls are serialized.
+        private static readonly object objThreadLock = new object();
         /// <summary>
         /// Shared by DeleteLog, ManagedServiceLogInit and CreateManagedServiceLog.
         /// </summary>
@@ -182,6 +184,7 @@ namespace AC_EventLog
                             // entries are overwritten once the log is full.
                             Log.ModifyOverflowPolicy(OverflowAction.OverwriteAsNeeded, m_iEventLogSize);
                         }
+                        Log.Dispose();
                     }
                 }
             }
@@ -194,6 +197,7 @@ namespace AC_EventLog
                 EventLog Log = new EventLog(strLogName,MachineName,strValue);
                 Log.MaximumKilobytes = m_iEventLogSize;
                 Log.ModifyOverflowPolicy(OverflowAction.OverwriteAsNeeded, m_iEventLogSize);
+                Log.Dispose();
             }
             #endregion
         }
@@ -259,7 +263,6 @@ namespace AC_EventLog
         {
             if (!vsblockflag)
             {
-                object objThreadLock = new object();
                 lock (objThreadLock)  // Bloqueamos el thread para un mismo acceso no serializado
                 {
                     try
@@ -294,7 +297,6 @@ namespace AC_EventLog
         {
             if (!vsblockflag)
             {
-                object objThreadLock = new object();
                 lock (objThreadLock)  // Bloqueamos el thread para un mismo acceso no serializado
                 {
                     try
@@ -312,7 +314,6 @@ namespace AC_EventLog
         {
             if (!vsblockflag)
             {
-                object objThreadLock = new object();
                 lock (objThreadLock)  // Bloqueamos el thread para un mismo acceso no serializado
                 {
                     try
@@ -334,7 +335,6 @@ namespace AC_EventLog
         {
             if (!vsblockflag)
             {
-                object objThreadLock = new object();
                 lock (objThreadLock)  // Bloqueamos el thread para un mismo acceso no serializado
                 {
                     try
@@ -365,7 +365,6 @@ namespace AC_EventLog
         {
             if (!vsblockflag)
             {
-                object objThreadLock = new object();
                 lock (objThreadLock)  // Bloqueamos el thread para un mismo acceso no serializado
                 {
                     try
@@ -383,7 +382,6 @@ namespace AC_EventLog
         {
             if (!vsblockflag)
             {
-                object objThreadLock = new object();
                 lock (objThreadLock)  // Bloqueamos el thread para un mismo acceso no serializado
                 {
                     try
@@ -405,7 +403,6 @@ namespace AC_EventLog
         {
             if (!vsblockflag)
             {
-                object objThreadLock = new object();
                 lock (objThreadLock)  // Bloqueamos el thread para un mismo acceso no serializado
                 {
                     try
@@ -435,7 +432,6 @@ namespace AC_EventLog
         {
             if (!vsblockflag)
             {
-                object objThreadLock = new object();
                 lock (objThreadLock)  // Bloqueamos el thread para un mismo acceso no serializado
                 {
                     try
@@ -453,7 +449,6 @@ namespace AC_EventLog
         {
             if (!vsblockflag)
             {
-                object objThreadLock = new object();
                 lock (objThreadLock)  // Bloqueamos el thread para un mismo acceso no serializado
                 {
                     try
@@ -476,7 +471,6 @@ namespace AC_EventLog
         {
             if (!vsblockflag)
             {
-                object objThreadLock = new object();
                 lock (objThreadLock)  // Bloqueamos el thread para un mismo acceso no serializado
                 {
                     try
@@ -520,7 +514,6 @@ namespace AC_EventLog
         {
             if (!vsblockflag)
             {
-                object objThreadLock = new object();
                 lock (objThreadLock)  // Bloqueamos el thread para un mismo acceso no serializado
                 {
                     try

@@ -32,7 +32,7 @@ namespace AC_EventLog
         public new static EventLog[] GetEventLogs(string machineName)
         {
             return System.Diagnostics.EventLog.GetEventLogs(machineName)
-                .Select(log => new EventLog(log.Log, machineName)).ToArray();
+                .Select(log => { using (log) { return new EventLog(log.Log, machineName); } }).ToArray();
         }
     }
 }

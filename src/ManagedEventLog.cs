@@ -282,7 +282,7 @@ namespace AC_EventLog
                         // 3.- Tipo de mensaje
                         // 4.- Id del evento (uint)
                         // 5.- Categoria (debería ser lo que hemos indicado previamente en escd.CategoryCount = 8;)
-                        EventLog.WriteEntry(SourceStrings[(int)LogSources.SOURCE_VECTORSTAR], message, elet, 100, 6);
+                        EventLog.WriteEntry(SourceStrings[(int)LogSources.SOURCE_VECTORSTAR], message, elet, 100, (short)LogCategories.CATEGORY_GENERAL);
                     }
                     catch (Exception e)
                     {
@@ -349,7 +349,7 @@ namespace AC_EventLog
                         // 3.- Tipo de mensaje
                         // 4.- Id del evento (uint)
                         // 5.- Categoria (debería ser lo que hemos indicado previamente en escd.CategoryCount = 8;)
-                        EventLog.WriteEntry(SourceStrings[(int)LogSources.SOURCE_DEBUG], message, elet, 100, 7);
+                        EventLog.WriteEntry(SourceStrings[(int)LogSources.SOURCE_DEBUG], message, elet, 100, (short)LogCategories.CATEGORY_DEBUG);
                     }
                     catch (Exception e)
                     {
@@ -412,7 +412,7 @@ namespace AC_EventLog
                         // 3.- Tipo de mensaje
                         // 4.- Id del evento (uint)
                         // 5.- Categoria (debería ser lo que hemos indicado previamente en escd.CategoryCount = 8;)
-                        EventLog.WriteEntry(SourceStrings[(int)src], message, elet, 100, 6);
+                        EventLog.WriteEntry(SourceStrings[(int)src], message, elet, 100, (short)LogCategories.CATEGORY_GENERAL);
                     }
                     catch (Exception e)
                     {

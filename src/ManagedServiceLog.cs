@@ -273,7 +273,7 @@ namespace AC_EventLog
                         // 3.- Tipo de mensaje
                         // 4.- Id del evento (uint)
                         // 5.- Categoria (debería ser lo que hemos indicado previamente en escd.CategoryCount = 8;)
-                        EventLog.WriteEntry(SourceStrings[(int)LogSources.SOURCE_VECTORSTAR],message,elet,100,6);
+                        EventLog.WriteEntry(SourceStrings[(int)LogSources.SOURCE_VECTORSTAR],message,elet,100,(short)LogCategories.CATEGORY_GENERAL);
                         // Subscribers hear only of Error entries, and only after WriteEntry
                         // succeeded. A handler that throws has its exception stored in ex.
                         if (NewServiceLogEntryEvent != null && elet==EventLogEntryType.Error)
@@ -345,7 +345,7 @@ namespace AC_EventLog
                         // 3.- Tipo de mensaje
                         // 4.- Id del evento (uint)
                         // 5.- Categoria (debería ser lo que hemos indicado previamente en escd.CategoryCount = 8;)
-                        EventLog.WriteEntry(SourceStrings[(int)LogSources.SOURCE_DEBUG],message,elet,100,7);
+                        EventLog.WriteEntry(SourceStrings[(int)LogSources.SOURCE_DEBUG],message,elet,100,(short)LogCategories.CATEGORY_DEBUG);
                         // Same rule as WriteToCajaNueva: the event is raised for Error entries
                         // only, after a successful write.
                         if (NewServiceLogEntryEvent != null && elet == EventLogEntryType.Error)
@@ -413,7 +413,7 @@ namespace AC_EventLog
                         // 3.- Tipo de mensaje
                         // 4.- Id del evento (uint)
                         // 5.- Categoria (debería ser lo que hemos indicado previamente en escd.CategoryCount = 8;)
-                        EventLog.WriteEntry(SourceStrings[(int)src], message, elet, 100, 6);
+                        EventLog.WriteEntry(SourceStrings[(int)src], message, elet, 100, (short)LogCategories.CATEGORY_GENERAL);
                         // Raised only for Error entries.
                         if (NewServiceLogEntryEvent != null && elet == EventLogEntryType.Error)
                         {

@@ -475,7 +475,7 @@ namespace AC_EventLog
 
                         auxtype = (EventLogEntryType)type;
                         // src is taken as a raw index into SourceStrings, so it must be 0..5.
-                        eventsource = SourceStrings[(int)src];
+                        eventsource = SourceStrings[src];
                         // Bytes above 0x7F decode as '?'; a null array throws, and that exception
                         // is stored in ex.
                         eventmessage = Encoding.ASCII.GetString(message);

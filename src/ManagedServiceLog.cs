@@ -481,7 +481,7 @@ namespace AC_EventLog
     
                         auxtype = (EventLogEntryType)type;
                         // src is a raw index and must be 0..5.
-                        eventsource = SourceStrings[(int)src];
+                        eventsource = SourceStrings[src];
                         // Non-ASCII bytes decode as '?'; a null array throws and is stored in ex.
                         eventmessage = System.Text.Encoding.ASCII.GetString(message);
     
